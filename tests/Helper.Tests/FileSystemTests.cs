@@ -12,24 +12,24 @@ namespace Fensatra.Uwp.Helper.Tests
     {
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
-        private string File(string name)
+        private string Source(string name)
         {
             var path = Path.Combine(folder, name);
-            System.IO.File.WriteAllText(path, name);
+            File.WriteAllText(path, name);
             return path;
         }
 
         [Fact]
         public void MoveCreatesTheTargetFolder()
         {
-            var source = File("a.txt");
+            var source = Source("a.txt");
             var target = Path.Combine(folder, "new", "b.txt");
 
             var result = new Dispatcher().Dispatch(new ValueSet { { "action", "move" }, { "source", source }, { "target", target } });
 
             Assert.Equal("succeed", result["result"]);
-            Assert.False(System.IO.File.Exists(source));
-            Assert.Equal("a.txt", System.IO.File.ReadAllText(target));
+            Assert.False(File.Exists(source));
+            Assert.Equal("a.txt", File.ReadAllText(target));
         }
 
         [Theory]
@@ -37,16 +37,16 @@ namespace Fensatra.Uwp.Helper.Tests
         [InlineData("copy-all", true)]
         public void MoveAllAndCopyAllTakeEachSource(string action, bool sourcesStay)
         {
-            var sources = new[] { File("a.txt"), File("b.txt") };
+            var sources = new[] { Source("a.txt"), Source("b.txt") };
             var target = Path.Combine(folder, "out");
             var list = System.Text.Json.JsonSerializer.Serialize(sources);
 
             var result = new Dispatcher().Dispatch(new ValueSet { { "action", action }, { "source", list }, { "target", target } });
 
             Assert.Equal("succeed", result["result"]);
-            Assert.Equal("b.txt", System.IO.File.ReadAllText(Path.Combine(target, "b.txt")));
-            Assert.Equal(sourcesStay, System.IO.File.Exists(sources[0]));
-            Assert.Equal(sourcesStay, System.IO.File.Exists(sources[1]));
+            Assert.Equal("b.txt", File.ReadAllText(Path.Combine(target, "b.txt")));
+            Assert.Equal(sourcesStay, File.Exists(sources[0]));
+            Assert.Equal(sourcesStay, File.Exists(sources[1]));
         }
 
         [Fact]
