@@ -1,4 +1,5 @@
 using System;
+using System.Text.Json;
 using Windows.Foundation.Collections;
 
 namespace Fensatra.Uwp.Helper.Xd
@@ -31,7 +32,7 @@ namespace Fensatra.Uwp.Helper.Xd
             var displayName = request["display-name"] as string;
             var packageName = (request["package-name"] as string).ToLowerInvariant();
             var configContent =
-@"{""name"": """ + displayName + @""", ""filePath"": """ + target.Replace("\\", "\\\\") + @"""}";
+@"{""name"": """ + JsonEncodedText.Encode(displayName) + @""", ""filePath"": """ + JsonEncodedText.Encode(target) + @"""}";
 
             try
             {

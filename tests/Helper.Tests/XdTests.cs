@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Fensatra.Uwp.Helper.Xd;
 using Windows.Foundation.Collections;
@@ -68,14 +69,16 @@ namespace Fensatra.Uwp.Helper.Tests
             var source = Path.Combine(folder, "a.xd");
             var target = Path.Combine(folder, "b.xd");
             File.WriteAllText(source, "content");
-            var request = new ValueSet { { "action", "register" }, { "source", source }, { "target", target }, { "display-name", "Shown" }, { "package-name", "Plugin" } };
+            var request = new ValueSet { { "action", "register" }, { "source", source }, { "target", target }, { "display-name", "Shown \"quoted\"" }, { "package-name", "Plugin" } };
 
             Assert.Equal("succeed", new Dispatcher().Dispatch(request)["result"]);
             Assert.Equal("content", File.ReadAllText(target));
             foreach (var package in new[] { PackageLocator.Release, PackageLocator.Preview })
             {
                 var config = File.ReadAllText(Path.Combine(package.FullPath, "LocalState", "contentaccess", "plugin.json"));
-                Assert.Equal(@"{""name"": ""Shown"", ""filePath"": """ + target + @"""}", config);
+                var root = JsonDocument.Parse(config).RootElement;
+                Assert.Equal("Shown \"quoted\"", root.GetProperty("name").GetString());
+                Assert.Equal(target, root.GetProperty("filePath").GetString());
             }
 
             request["package-name"] = "../x";
